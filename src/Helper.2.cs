@@ -1,50 +1,7 @@
 using System.Management;
-using System.Xml;
 
 namespace SmartFlash {
-    class Helper {
-        /// <summary>
-        /// info.xml is looked up next to the executable, not in the working directory, so launching
-        /// from elsewhere still finds it.
-        /// </summary>
-        static string xmlpath = System.IO.Path.GetDirectoryName(System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName) + "\\info.xml";
-        /// <summary>
-        /// Elements other than model, BIOS, EC and BIN are ignored. A missing one leaves its out
-        /// value null, and a repeated one keeps the last text.
-        /// </summary>
-        public static void xml_read(out string model, out string bios, out string ec, out string bin) {
-            string _model = null;
-            string _bios = null;
-            string _ec = null;
-            string _bin = null;
-            XmlDocument doc = new XmlDocument();
-            doc.Load(xmlpath);
-            // The root element must be named BasicInfo. Otherwise root is null and the loop
-            // throws.
-            XmlNode root = doc.SelectSingleNode("BasicInfo");
-            foreach (XmlNode i in root.ChildNodes)
-            {
-                switch (i.Name)
-                {
-                    case "model":
-                        _model = i.InnerText;
-                        break;
-                    case "BIOS":
-                        _bios = i.InnerText;
-                        break;
-                    case "EC":
-                        _ec = i.InnerText;
-                        break;
-                    case "BIN":
-                        _bin = i.InnerText;
-                        break;
-                }
-            }
-            model = _model;
-            bios = _bios;
-            ec = _ec;
-            bin = _bin;
-        }
+    partial class Helper {
         /// <summary>
         /// series becomes "G" for the listed AERO models, "Q" for the listed AORUS models, and
         /// stays null for anything else.

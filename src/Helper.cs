@@ -12,13 +12,21 @@ using System.Xml;
 
 namespace SmartFlash
 {
-    class Helper
+    partial class Helper
     {
         public static bool VrTag = false;
  
         public static bool Win10 = true;
+        /// <summary>
+        /// info.xml is looked up next to the executable, not in the working directory, so launching
+        /// from elsewhere still finds it.
+        /// </summary>
         private static string xmlpath = Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName) + "\\info.xml";
    
+        /// <summary>
+        /// series becomes "G" for the models of the first list, "Q" for those of the second, and
+        /// stays null for anything else.
+        /// </summary>
         public static void wmi_basic_info(out string brand, out string model, out string series, out bool vr, out bool win10)
         {
 
@@ -29,6 +37,7 @@ namespace SmartFlash
             ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\CIMV2",
             "SELECT * FROM win32_computersystem", new EnumerationOptions(null, TimeSpan.MaxValue, 1, true, false, true, true, false, true, true));
 
+            // If WMI returns more than one instance, the last one's values win.
             foreach (ManagementObject queryObj in searcher.Get())
             {
                 _brand = queryObj["SystemFamily"].ToString();          
@@ -37,6 +46,8 @@ namespace SmartFlash
                 _BaseBoardTag = queryObj["ChassisSKUNumber"].ToString().Trim();
             }
 
+            // Model matching is exact and case-sensitive, so any variation in the WMI string
+            // yields a null series.
             if(_model == "AERO 15-X9" ||
                 _model == "AERO 15-W9" ||
                 _model == "AERO 15-Y9" ||
@@ -190,6 +201,10 @@ namespace SmartFlash
             win10 = _win10;
         }
 
+        /// <summary>
+        /// Elements other than model, EC, BIOS1-BIOS4 and BIN1-BIN4 are ignored. A missing one
+        /// leaves its value null, and a repeated one keeps the last text.
+        /// </summary>
         public static void xml_read(out string model , out string bios, out string ec, out string bin)
         {
             string _model = null;
@@ -200,6 +215,8 @@ namespace SmartFlash
             XmlDocument doc = new XmlDocument();
             doc.XmlResolver = null;
             doc.Load(xmlpath);
+            // The root element must be named BasicInfo. Otherwise SelectSingleNode gives null and
+            // the loop throws.
             foreach (XmlNode root in doc.SelectSingleNode("BasicInfo").ChildNodes)
               
                 switch (root.Name)

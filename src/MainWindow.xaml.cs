@@ -62,8 +62,8 @@ namespace SmartFlash
 
         public MainWindow()
         {
-
-
+            // Both reads run before InitializeComponent, so an exception in either stops the
+            // window from being built.
             Helper.wmi_basic_info(out _brand, out _model, out _series, out Helper.VrTag, out Helper.Win10);
             Helper.xml_read(out model, out bios, out ec, out bin);
 
@@ -78,6 +78,7 @@ namespace SmartFlash
             }
             InitializeComponent();
 
+            // Shows the WMI model of this machine, not the model from info.xml.
             model_text.Text += _model;
             bios_text.Text += bios;
             ec_text.Text += ec; 
@@ -133,6 +134,7 @@ namespace SmartFlash
             switch (btn_name)
             {
                 case "btn_y":
+                    // A null or unknown series flashes nothing, so no restart happens.
                     flash(ref _series);                  
                     
                     break;
@@ -153,9 +155,13 @@ namespace SmartFlash
             {
                 case "G":               
                     Helper.printLog("AddDelayTime.txt", input + '|' + IniPath + '|' + bin);
+                    // Quotes are stripped and the path re-wrapped so a path with spaces stays one
+                    // argument. A null bin passes no file.
+                    string binArg = bin == null ? "" : "\"" + (IniPath + bin).Replace("\"", "") + "\"";
                     if (Helper.Win10 == true)
                     {
-                        Process proc = Process.Start(IniPath + "AFUWINx64.EXE", IniPath + bin + " /P /N /B /R /Q /capsule");                     
+                        Process proc = Process.Start(IniPath + "AFUWINx64.EXE", binArg + " /P /N /B /R /Q /capsule");                     
+                        // Waiting keeps the restart from starting while flashing is still running.
                         proc.WaitForExit();
                         
                         Process.Start("shutdown", "-r -t 10");
@@ -164,13 +170,14 @@ namespace SmartFlash
                     {
                         Thread th = new Thread(SendKey);
                         th.Start();
-                        Process proc = Process.Start(IniPath + "BgtWinx64.EXE", IniPath + bin + " /P /N /B /capsule");             
+                        Process proc = Process.Start(IniPath + "BgtWinx64.EXE", binArg + " /P /N /B /capsule");             
                         proc.WaitForExit();
                     }
                    
                     break;
 
                 case "Q":
+                    // In this branch bin is a file name relative to the executable's folder.
                     bin = Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName) + "\\" + bin;
 
                     Process proc1 = Process.Start(bin);
