@@ -43,7 +43,7 @@ namespace SmartFlash
                 _brand = queryObj["SystemFamily"].ToString();          
                 _model = queryObj["Model"].ToString();
                 
-                _BaseBoardTag = queryObj["ChassisSKUNumber"].ToString().Trim();
+                _BaseBoardTag = queryObj["ChassisSKUNumber"]?.ToString().Trim();
             }
 
             // Model matching is exact and case-sensitive, so any variation in the WMI string

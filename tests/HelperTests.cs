@@ -27,12 +27,12 @@ namespace SmartFlash
             typeof(Helper).GetField("xmlpath", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, path);
         }
 
-        // Writes wmi.xml for this machine, then reads as MainWindow's constructor does:
-        // returns the WMI model, the series, and the BIOS, BIN and EC that the window shows and flashes.
+        // Writes wmi.xml for this machine (a null sku leaves ChassisSKUNumber out), then reads as
+        // MainWindow's constructor does: returns the WMI model, the series, and the BIOS, BIN and EC that the window shows and flashes.
         private static string[] Start(string wmiModel, string sku = "", string boardVersion = "Win10", params string[] drivers)
         {
             new XElement("WMI",
-                new XElement("Win32_ComputerSystem", new XAttribute("SystemFamily", "Notebook"), new XAttribute("Model", wmiModel), new XAttribute("ChassisSKUNumber", sku)),
+                new XElement("Win32_ComputerSystem", new XAttribute("SystemFamily", "Notebook"), new XAttribute("Model", wmiModel), sku == null ? null : new XAttribute("ChassisSKUNumber", sku)),
                 new XElement("Win32_BaseBoard", new XAttribute("Version", boardVersion)),
                 new XElement("Win32_PnPSignedDriver"),
                 drivers.Select(d => new XElement("Win32_PnPSignedDriver", new XAttribute("Description", d))))
@@ -52,6 +52,7 @@ namespace SmartFlash
                 Start("AERO 15 Classic-SA", drivers: "Intel(R) Chipset SATA AHCI Controller"));
             Assert.True(Helper.Win10);
             Assert.False(Helper.VrTag);
+            Assert.Equal("F01", Start("AERO 15-XA", sku: null)[2]);
         }
 
         [Fact]
