@@ -21,6 +21,8 @@ namespace SmartFlash {
                 _brand = item["SystemFamily"].ToString();
                 _model = item["Model"].ToString();
             }
+            collection.Dispose();
+            searcher.Dispose();
             // Model matching is exact and case-sensitive, so any variation in the WMI string
             // yields a null series.
             if (_model == "AERO 15-X9" || _model == "AERO 15-W9" ||

@@ -38,13 +38,16 @@ namespace SmartFlash
             "SELECT * FROM win32_computersystem", new EnumerationOptions(null, TimeSpan.MaxValue, 1, true, false, true, true, false, true, true));
 
             // If WMI returns more than one instance, the last one's values win.
-            foreach (ManagementObject queryObj in searcher.Get())
+            ManagementObjectCollection systems = searcher.Get();
+            foreach (ManagementObject queryObj in systems)
             {
                 _brand = queryObj["SystemFamily"].ToString();          
                 _model = queryObj["Model"].ToString();
                 
                 _BaseBoardTag = queryObj["ChassisSKUNumber"]?.ToString().Trim();
             }
+            systems.Dispose();
+            searcher.Dispose();
 
             // Model matching is exact and case-sensitive, so any variation in the WMI string
             // yields a null series.
@@ -170,7 +173,8 @@ namespace SmartFlash
             "SELECT * FROM win32_BaseBoard", new EnumerationOptions(null, TimeSpan.MaxValue, 1, true, false, true, true, false, true, true));
 
 
-            foreach (ManagementObject o in search.Get())
+            ManagementObjectCollection boards = search.Get();
+            foreach (ManagementObject o in boards)
             {
                 ManagementBaseObject tag = (ManagementObject)o;
           
@@ -186,6 +190,7 @@ namespace SmartFlash
                 }
                 
             }
+            boards.Dispose();
             search.Dispose();
             if (_BaseBoardTag == "VIVE")
             {
@@ -281,7 +286,8 @@ namespace SmartFlash
             bool hasRaidDriver = false;
            
             ManagementObjectSearcher srch = new ManagementObjectSearcher("root\\CIMV2", "SELECT * FROM Win32_PnPSignedDriver", new EnumerationOptions(null, TimeSpan.MaxValue, 1, true, false, true, true, false, true, true));
-            foreach (ManagementObject drv in srch.Get())
+            ManagementObjectCollection drivers = srch.Get();
+            foreach (ManagementObject drv in drivers)
                 if (drv["Description"] != null)
                     if (drv["Description"].ToString().Trim().Contains("Intel") && drv["Description"].ToString().Trim().Contains("Chipset SATA RAID Controller"))
                     {
@@ -295,6 +301,8 @@ namespace SmartFlash
                     }
                     else
                         hasRaidDriver = false;
+            drivers.Dispose();
+            srch.Dispose();
             return hasRaidDriver;
         }
 
