@@ -190,7 +190,8 @@ namespace SmartFlash
         private void setKeyboardLightEffect()
         {
             string currDir = Directory.GetCurrentDirectory();
-            string targetDir = @"C:\Users\Public\Downloads";
+            // This user's own folder: the RunOnce entry starts this copy at the next logon.
+            string targetDir = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
             string fileName = "switchProfile.exe";
             try
             {
@@ -214,7 +215,7 @@ namespace SmartFlash
 
                     if (reg1 != null)
                     {
-                        reg1.SetValue("AfterFlashBios", @"C:\Users\Public\Downloads\switchProfile.exe AfterFlashBios");
+                        reg1.SetValue("AfterFlashBios", "\"" + Path.Combine(targetDir, fileName) + "\" AfterFlashBios");
                         reg1.Close();
                     }
 
@@ -222,7 +223,7 @@ namespace SmartFlash
                     {
                         RegistryKey myreg2 = Registry.CurrentUser.CreateSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\RunOnce", true);
 
-                        myreg2.SetValue("AfterFlashBios", @"C:\Users\Public\Downloads\switchProfile.exe AfterFlashBios");
+                        myreg2.SetValue("AfterFlashBios", "\"" + Path.Combine(targetDir, fileName) + "\" AfterFlashBios");
                         myreg2.Close();
 
                     }
