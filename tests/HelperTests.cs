@@ -28,7 +28,8 @@ namespace SmartFlash
         }
 
         // Writes wmi.xml for this machine (a null sku leaves ChassisSKUNumber out), then reads as
-        // MainWindow's constructor does: returns the WMI model, the series, and the BIOS, BIN and EC that the window shows and flashes.
+        // MainWindow's constructor does: returns the WMI model, the series, and the BIOS, BIN and
+        // EC that the window shows and flashes.
         private static string[] Start(string wmiModel, string sku = "", string boardVersion = "Win10", params string[] drivers)
         {
             new XElement("WMI",
