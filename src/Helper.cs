@@ -31,7 +31,7 @@ namespace SmartFlash
         {
 
             string _brand = null, _model = null, _series = null;
-            string _BaseBoardTag = null;
+            string _chassisSku = null;
             bool _vr = false;
             bool _win10 = true;
             ManagementObjectSearcher searcher = new ManagementObjectSearcher("root\\CIMV2",
@@ -44,7 +44,7 @@ namespace SmartFlash
                 _brand = queryObj["SystemFamily"].ToString();          
                 _model = queryObj["Model"].ToString();
                 
-                _BaseBoardTag = queryObj["ChassisSKUNumber"]?.ToString().Trim();
+                _chassisSku = queryObj["ChassisSKUNumber"]?.ToString().Trim();
             }
             systems.Dispose();
             searcher.Dispose();
@@ -176,10 +176,8 @@ namespace SmartFlash
             ManagementObjectCollection boards = search.Get();
             foreach (ManagementObject o in boards)
             {
-                ManagementBaseObject tag = (ManagementObject)o;
-          
                 if (
-               tag["Version"].ToString().Trim().ToLower()== "win11")
+               o["Version"].ToString().Trim().ToLower()== "win11")
                 {
                     _win10 = false;
                     break;
@@ -192,7 +190,7 @@ namespace SmartFlash
             }
             boards.Dispose();
             search.Dispose();
-            if (_BaseBoardTag == "VIVE")
+            if (_chassisSku == "VIVE")
             {
                 _vr = true;
             }
@@ -222,39 +220,39 @@ namespace SmartFlash
             doc.Load(xmlpath);
             // The root element must be named BasicInfo. Otherwise SelectSingleNode gives null and
             // the loop throws.
-            foreach (XmlNode root in doc.SelectSingleNode("BasicInfo").ChildNodes)
+            foreach (XmlNode node in doc.SelectSingleNode("BasicInfo").ChildNodes)
               
-                switch (root.Name)
+                switch (node.Name)
            {
                 case "model":
-                    _model = root.InnerText;
+                    _model = node.InnerText;
                     break;
                 case "EC":
-                    _EC = root.InnerText;
+                    _EC = node.InnerText;
                     break;
                 case "BIOS1":
-                    _BIOS1 = root.InnerText;
+                    _BIOS1 = node.InnerText;
                     break;
                 case "BIOS2":
-                    _BIOS2 = root.InnerText;
+                    _BIOS2 = node.InnerText;
                     break;
                 case "BIOS3":
-                    _BIOS3 = root.InnerText;
+                    _BIOS3 = node.InnerText;
                     break;
                 case "BIOS4":
-                    _BIOS4 = root.InnerText;
+                    _BIOS4 = node.InnerText;
                     break;
                 case "BIN1":
-                    _BIN1 = root.InnerText;
+                    _BIN1 = node.InnerText;
                     break;
                 case "BIN2":
-                    _BIN2 = root.InnerText;
+                    _BIN2 = node.InnerText;
                     break;
                 case "BIN3":
-                    _BIN3 = root.InnerText;
+                    _BIN3 = node.InnerText;
                     break;
                 case "BIN4":
-                    _BIN4 = root.InnerText;
+                    _BIN4 = node.InnerText;
                     break;
             }
             model = _model;
