@@ -34,7 +34,7 @@ namespace SmartFlash
         public static double scale_y = 0.0;
         private string model, bios, ec, bin;
 
-        string IniPath;
+        string FlashToolPath;
 
         public const int WM_COPYDATA = 0x004A;
 
@@ -70,11 +70,11 @@ namespace SmartFlash
         
             if (Helper.Win10 == true)
             {
-                IniPath = Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName) + "\\gen1\\";
+                FlashToolPath = Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName) + "\\gen1\\";
             }
             else if (Helper.Win10 == false)
             {
-                IniPath = Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName) + "\\gen2\\";
+                FlashToolPath = Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName) + "\\gen2\\";
             }
             InitializeComponent();
 
@@ -145,22 +145,22 @@ namespace SmartFlash
             }
         }
 
-        private void flash(ref string input)
+        private void flash(ref string series)
         {
 
             setKeyboardLightEffect();
             
 
-            switch (input)
+            switch (series)
             {
                 case "G":               
-                    Helper.printLog("AddDelayTime.txt", input + '|' + IniPath + '|' + bin);
+                    Helper.printLog("AddDelayTime.txt", series + '|' + FlashToolPath + '|' + bin);
                     // Quotes are stripped and the path re-wrapped so a path with spaces stays one
                     // argument. A null bin passes no file.
-                    string binArg = bin == null ? "" : "\"" + (IniPath + bin).Replace("\"", "") + "\"";
+                    string binArg = bin == null ? "" : "\"" + (FlashToolPath + bin).Replace("\"", "") + "\"";
                     if (Helper.Win10 == true)
                     {
-                        Process proc = Process.Start(IniPath + "AFUWINx64.EXE", binArg + " /P /N /B /R /Q /capsule");                     
+                        Process proc = Process.Start(FlashToolPath + "AFUWINx64.EXE", binArg + " /P /N /B /R /Q /capsule");                     
                         // Waiting keeps the restart from starting while flashing is still running.
                         proc.WaitForExit();
                         
@@ -170,7 +170,7 @@ namespace SmartFlash
                     {
                         Thread th = new Thread(SendKey);
                         th.Start();
-                        Process proc = Process.Start(IniPath + "BgtWinx64.EXE", binArg + " /P /N /B /capsule");             
+                        Process proc = Process.Start(FlashToolPath + "BgtWinx64.EXE", binArg + " /P /N /B /capsule");             
                         proc.WaitForExit();
                     }
                    
@@ -211,20 +211,20 @@ namespace SmartFlash
 
                     process.Start();
 
-                    RegistryKey reg1 = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\RunOnce", true);
+                    RegistryKey runOnce = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\RunOnce", true);
 
-                    if (reg1 != null)
+                    if (runOnce != null)
                     {
-                        reg1.SetValue("AfterFlashBios", "\"" + Path.Combine(targetDir, fileName) + "\" AfterFlashBios");
-                        reg1.Close();
+                        runOnce.SetValue("AfterFlashBios", "\"" + Path.Combine(targetDir, fileName) + "\" AfterFlashBios");
+                        runOnce.Close();
                     }
 
-                    else if (reg1 == null)
+                    else if (runOnce == null)
                     {
-                        RegistryKey myreg2 = Registry.CurrentUser.CreateSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\RunOnce", true);
+                        RegistryKey createdRunOnce = Registry.CurrentUser.CreateSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\RunOnce", true);
 
-                        myreg2.SetValue("AfterFlashBios", "\"" + Path.Combine(targetDir, fileName) + "\" AfterFlashBios");
-                        myreg2.Close();
+                        createdRunOnce.SetValue("AfterFlashBios", "\"" + Path.Combine(targetDir, fileName) + "\" AfterFlashBios");
+                        createdRunOnce.Close();
 
                     }
                 }
